@@ -7,7 +7,7 @@ namespace DLLtester.Tests
     /// runs the built DLLtester.exe with mono, as its users run it, and returns its standard output
     static class DLLtester
     {
-        public static readonly string Root = FindRoot();
+        static readonly string Root = FindRoot();
         public static readonly string Shapefile = Path.Combine(Root, "tests", "data", "points.shp");
 
         public static string Run(string arguments, bool withLibrary = true)
@@ -26,7 +26,7 @@ namespace DLLtester.Tests
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             Xunit.Assert.Equal(0, process.ExitCode);
-            return output.Replace("\r\n", "\n");
+            return output;
         }
 
         static string FindRoot()
