@@ -135,20 +135,20 @@ namespace DLLtester
             foreach (string arg in args)
             {
                 /// handle a parameter
-                if (arg.Substring(1, 1).Equals("0")) // DLL_exec parameters
+                if (arg.Length > 2 && arg.Substring(1, 1).Equals("0")) // DLL_exec parameters
                     execParameter = new StringBuilder(arg.Substring(3));
-                else if (arg.Substring(1, 1).Equals("1")) // DLL_unlock_key
+                else if (arg.Length > 2 && arg.Substring(1, 1).Equals("1")) // DLL_unlock_key
                     unlockCode = new StringBuilder(arg.Substring(3));
-                else if (arg.Substring(1, 1).Equals("2")) // alternate directory
+                else if (arg.Length > 2 && arg.Substring(1, 1).Equals("2")) // alternate directory
                     alternateDirectory = new StringBuilder(arg.Substring(3));
-                else if (arg.Substring(1, 1).Equals("3")) // DLL_version
+                else if (arg.Length > 1 && arg.Substring(1, 1).Equals("3")) // DLL_version
                 {
                     // The capacity of 255 is the room the library can write the version text into.
                     ret_string = new StringBuilder(255);
                     ret = init_arcv2cad(ret_string, 3);
                     Console.WriteLine(ret_string.ToString());
                 }
-                else if (arg.Substring(1, 1).Equals("4")) //  shapeFileInfo
+                else if (arg.Length > 2 && arg.Substring(1, 1).Equals("4")) //  shapeFileInfo
                 {
                     shapeFilePathName = new StringBuilder(arg.Substring(3));
                 }

@@ -28,12 +28,15 @@ namespace DLLtester.Tests
             Assert.EndsWith("Somefile.shp\"\n", output);
         }
 
-        [Fact]
-        public void UnknownOptionPrintsUsageAndAppliesNoOption()
+        [Theory]
+        [InlineData("/9")]
+        [InlineData("/0")]
+        [InlineData("x")]
+        public void UnknownOrShortOptionPrintsUsageAndAppliesNoOption(string option)
         {
-            string output = DLLtester.Run("/4=" + DLLtester.Shapefile + " /9");
+            string output = DLLtester.Run("/4=" + DLLtester.Shapefile + " " + option);
 
-            Assert.Contains("Incorrect parameter usage: /9\n", output);
+            Assert.Contains("Incorrect parameter usage: " + option + "\n", output);
             Assert.Contains(Usage, output);
             Assert.DoesNotContain("Get Info on Shapefile", output);
         }
