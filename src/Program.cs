@@ -97,13 +97,12 @@ namespace DLLtester
 
         static void checkDllLoaded()
         {
-            int i=0;
             try
             {
                 // Any call is enough to force the library to load, and a missing file surfaces
                 // here as DllNotFoundException; the version call (3) is used because it changes no
                 // state.
-                i = init_arcv2cad(new System.Text.StringBuilder(255), 3);
+                init_arcv2cad(new System.Text.StringBuilder(255), 3);
                 Console.WriteLine("Loaded DLL");
             }
             catch (DllNotFoundException)
@@ -119,7 +118,6 @@ namespace DLLtester
 
         private static void interpretCommandLine(string[] args)
         {
-            int ret;
             StringBuilder ret_string;
 
 
@@ -145,7 +143,7 @@ namespace DLLtester
                 {
                     // The capacity of 255 is the room the library can write the version text into.
                     ret_string = new StringBuilder(255);
-                    ret = init_arcv2cad(ret_string, 3);
+                    init_arcv2cad(ret_string, 3);
                     Console.WriteLine(ret_string.ToString());
                 }
                 else if (arg.Length > 2 && arg.Substring(1, 1).Equals("4")) //  shapeFileInfo
