@@ -265,8 +265,4 @@ namespace DLLtester
 
 
     }
-
-    class ShapefileTag
-    {
-    }
 }
